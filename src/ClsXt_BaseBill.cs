@@ -1513,7 +1513,7 @@ namespace DBUtility
       try
       {
         string sql = "";
-        if (oBillStatus == Pub_Class.ClsPub.Enum_BillStatus.Add)
+        if (oBillStatus == Pub_Class.ClsPub.Enum_BillStatus.BillStatus_New)
         {
           sql = "Select HInterID from " + MvarItemKey + "  where HInterID =" + lngBillKey.ToString();
           DataSet oData = oCn.RunProcReturn(sql, " + MvarItemKey + "); ;
@@ -1537,7 +1537,7 @@ namespace DBUtility
       try
       {
         string sql = "";
-        if (oBillStatus == Pub_Class.ClsPub.Enum_BillStatus.Add)
+        if (oBillStatus == Pub_Class.ClsPub.Enum_BillStatus.BillStatus_New)
         {
           sql = "Select FInterID from " + MvarItemKey + "  where ftrantype='" + BillType + "'and FBillNO ='" + SqlStr(sBillNo) + "'";
         }
@@ -1567,7 +1567,7 @@ namespace DBUtility
       try
       {
 
-        if (oBillStatus == Pub_Class.ClsPub.Enum_BillStatus.Add)
+        if (oBillStatus == Pub_Class.ClsPub.Enum_BillStatus.BillStatus_New)
         {
           sql = "Select HInterID from " + MvarItemKey + "  where hbilltype='" + BillType + "'and HBillNO ='" + SqlStr(sBillNo) + "'";
         }

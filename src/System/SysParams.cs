@@ -22,6 +22,10 @@ namespace System
         /// </summary>
         public static string DATABASE = "";
         /// <summary>
+        /// K3 数据库名称
+        /// </summary>
+        public static string DATABASEK3 = "";
+        /// <summary>
         /// 用户名
         /// </summary>
         public static string USERID = "";
