@@ -104,7 +104,7 @@ namespace Pub_Class
         /// </summary>
         public static void Add_Log(string sFirst, string sMemo, string sUser)
         {
-            new SQLHelper.ClsCN().RunProcReturn("Insert into System_Log(GeginDate,userid,WorkstationName,WorkList) values (getdate(),@userid,@WorkstationName,@WorkList)", "System_Log",
+            new SQLHelper.ClsCN().RunProcReturn("Insert into System_Log(GeginDate,userid,WorkstationName,WorkList) values (getdate(),@userid,@WorkstationName,@WorkList)", null,
                 new SqlParameter("@userid", sUser), new SqlParameter("@WorkstationName", SystemInformation.ComputerName), new SqlParameter("@WorkList", sMemo));
         }
     }

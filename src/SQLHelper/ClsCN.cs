@@ -35,7 +35,7 @@ namespace SQLHelper
         /// </summary>
         public void RunProc(string sql)
         {
-            RunProcReturn(sql, "", new SqlParameter[0]);
+            RunProcReturn(sql, null, new SqlParameter[0]);
         }
 
         public void RunProc(string sql, ref string sReturn)
@@ -77,7 +77,7 @@ namespace SQLHelper
         }
 
         /// <summary>
-        /// 带参数执行SQL并返回结果集，出错时抛出异常
+        /// 带参数执行SQL并返回结果集（tableName 为 null 时不取结果集），出错时抛出异常
         /// </summary>
         public DataSet RunProcReturn(string sql, string tableName, params SqlParameter[] oParams)
         {
@@ -86,6 +86,11 @@ namespace SQLHelper
             {
                 SqlCommand cmd = new SqlCommand(sql, oConn, oTran);
                 cmd.Parameters.AddRange(oParams);
+                if (tableName == null)
+                {
+                    cmd.ExecuteNonQuery();
+                    return null;
+                }
                 DataSet ds = new DataSet();
                 new SqlDataAdapter(cmd).Fill(ds, tableName);
                 return ds;

@@ -1,0 +1,14 @@
+#!/usr/bin/env bash
+# Builds DBUtility, its example and its tests, then runs the tests under Mono and Xvfb against
+# the SQL Server stand-in. Installs mono-complete and xvfb with apt-get where missing.
+set -eu
+cd "$(dirname "$0")/.."
+need=""
+command -v mono > /dev/null || need="$need mono-complete"
+command -v xvfb-run > /dev/null || need="$need xvfb"
+if [ -n "$need" ]; then
+    apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need > /dev/null
+fi
+dotnet build tests/DBUtility.Tests -nologo -v q
+runner=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+MONO_IOMAP=all stubs/sqlserver/run-with.sh xvfb-run -a mono "$runner" tests/DBUtility.Tests/bin/Debug/net48/DBUtility.Tests.dll
