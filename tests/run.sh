@@ -10,5 +10,5 @@ if [ -n "$need" ]; then
     apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need > /dev/null
 fi
 dotnet build tests/DBUtility.Tests -nologo -v q
-runner=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
-MONO_IOMAP=all stubs/sqlserver/run-with.sh xvfb-run -a mono "$runner" tests/DBUtility.Tests/bin/Debug/net48/DBUtility.Tests.dll
+bin=tests/DBUtility.Tests/bin/Debug/net48
+MONO_IOMAP=all stubs/sqlserver/run-with.sh xvfb-run -a mono $bin/xunit.console.exe $bin/DBUtility.Tests.dll
