@@ -317,7 +317,7 @@ namespace DBUtility
                 HInterID = ClsPub.CreateBillID(_mvarItemKey,ref ClsPub.sExeReturnInfo);
                 oCn.BeginTran();
                 //新增单据主体
-                oCn.RunProc("Insert Into Xt_CheckFlowMain   (HBillTypeID,HInterID,HDeptID,HRemark,HStandard,HName)  values('" + SqlText(HBillTypeID.ToString()) + "'," + HInterID + "," + HDeptID + ",'" + SqlText(HRemark) + "'," + Convert.ToString(HStandard ? 1 : 0) + ",'" + SqlText(HName.ToString()) + "') ");
+                oCn.RunProc("Insert Into Xt_CheckFlowMain   (HBillType,HBillTypeID,HInterID,HDeptID,HRemark,HStandard,HName)  values('" + SqlText(_mvarItemKey) + "','" + SqlText(HBillTypeID.ToString()) + "'," + HInterID + "," + HDeptID + ",'" + SqlText(HRemark) + "'," + Convert.ToString(HStandard ? 1 : 0) + ",'" + SqlText(HName.ToString()) + "') ");
 
                 foreach (ClsXt_CheckFlowSub info in DetailColl)
                 {
