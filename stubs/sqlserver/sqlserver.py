@@ -23,33 +23,25 @@ import threading
 COLLATION = b"\x09\x04\xd0\x00\x34"
 NVARCHAR_MAX_BYTES = 8000
 
-# ---------------------------------------------------------------- value types (declared types)
+# ---------------------------------------------------------------- value types
 
 
-def _text(b):
-    return b.decode("utf-8", "replace")
+def kind_of_decltype(decl):
+    """The TDS kind (bit, int, float, datetime, str) of a declared column type, or None."""
+    word = re.split(r"[\s(]", decl.strip().lower() + " ")[0]
+    for kind, names in (("bit", ("bit",)), ("int", ("bigint", "int", "integer", "smallint", "tinyint")),
+                        ("float", ("float", "real", "decimal", "numeric", "money")),
+                        ("datetime", ("datetime", "smalldatetime", "date")),
+                        ("str", ("nvarchar", "varchar", "nchar", "char", "ntext", "text"))):
+        if word in names:
+            return kind
+    return None
 
 
-def _int(b):
-    try:
-        return int(b)
-    except ValueError:
-        return _text(b)
-
-
-def _float(b):
-    try:
-        return float(b)
-    except ValueError:
-        return _text(b)
-
-
-def _bit(b):
-    return _text(b).strip().lower() in ("1", "true")
-
-
-def _datetime(b):
-    s = _text(b).strip().replace("T", " ")
+def as_datetime(v):
+    if isinstance(v, datetime.datetime):
+        return v
+    s = str(v).strip().replace("T", " ")
     if s == "":
         return datetime.datetime(1900, 1, 1)
     for fmt in ("%Y-%m-%d %H:%M:%S.%f", "%Y-%m-%d %H:%M:%S", "%Y-%m-%d %H:%M", "%Y-%m-%d", "%Y/%m/%d %H:%M:%S", "%Y/%m/%d"):
@@ -57,16 +49,11 @@ def _datetime(b):
             return datetime.datetime.strptime(s, fmt)
         except ValueError:
             pass
-    return s
+    raise ValueError(s)
 
 
-for _names, _conv in ((("bigint", "int", "integer", "smallint", "tinyint"), _int),
-                      (("float", "real", "decimal", "numeric", "money"), _float),
-                      (("bit",), _bit),
-                      (("datetime", "smalldatetime", "date"), _datetime),
-                      (("nvarchar", "varchar", "nchar", "char", "ntext", "text"), _text)):
-    for _name in _names:
-        sqlite3.register_converter(_name, _conv)
+CONVERT = {"bit": lambda v: str(v).strip().lower() in ("1", "true"), "int": int, "float": float,
+           "datetime": as_datetime, "str": str}
 
 
 class SqlError(Exception):
@@ -204,8 +191,7 @@ def literal_value(text):
 
 class Database:
     def __init__(self, path):
-        self.conn = sqlite3.connect(path, isolation_level=None, check_same_thread=False,
-                                    detect_types=sqlite3.PARSE_DECLTYPES)
+        self.conn = sqlite3.connect(path, isolation_level=None, check_same_thread=False)
         self.conn.execute("create table if not exists sys_procedures (name text primary key, params text, body text)")
         self.lock = threading.RLock()
         self.tran_lock = threading.Lock()
@@ -265,28 +251,25 @@ def error_token(err, server_name="SQLSTANDIN"):
 
 
 def column_kind(values):
+    """The TDS kind of a result column with no declared type, from its values."""
     kinds = set()
     for v in values:
-        if v is None:
-            continue
-        if isinstance(v, bool):
-            kinds.add("bit")
-        elif isinstance(v, int):
+        if isinstance(v, int):
             kinds.add("int")
         elif isinstance(v, float):
             kinds.add("float")
-        elif isinstance(v, datetime.datetime):
-            kinds.add("datetime")
-        else:
+        elif v is not None:
             kinds.add("str")
     if len(kinds) == 1:
         return kinds.pop()
-    if kinds == {"int", "float"}:
-        return "float"
-    return "str"
+    return "float" if kinds == {"int", "float"} else "str"
 
 
 def encode_value(kind, v):
+    try:
+        v = None if v is None else CONVERT[kind](v)
+    except ValueError:
+        v = None
     if v is None:
         return b"\xff\xff" if kind == "str" else b"\x00"
     if kind == "bit":
@@ -307,8 +290,9 @@ TYPE_INFO = {"bit": b"\x68\x01", "int": b"\x26\x08", "float": b"\x6d\x08", "date
              "str": b"\xe7" + struct.pack("<H", NVARCHAR_MAX_BYTES) + COLLATION}
 
 
-def result_set(names, rows):
-    kinds = [column_kind([r[i] for r in rows]) for i in range(len(names))]
+def result_set(names, rows, decltypes):
+    """COLMETADATA and ROW tokens; a column takes the declared type of its table's column of that name."""
+    kinds = [kind_of_decltype(decltypes.get(name.lower(), "")) or column_kind([r[i] for r in rows]) for i, name in enumerate(names)]
     out = [b"\x81", struct.pack("<H", len(names))]
     for name, kind in zip(names, kinds):
         out.append(struct.pack("<IH", 0, 0x0001) + TYPE_INFO[kind] + b_varchar(name))
@@ -574,9 +558,9 @@ class Session(socketserver.BaseRequestHandler):
                     results = self.call_procedure(item[1], [v for _, v in item[2]], {k.lstrip("@").lower(): v for k, v in item[2] if k})
                 else:
                     results = self.run_statement(item[1], params)
-                for names, rows, count in results:
+                for names, rows, count, decltypes in results:
                     if names is not None:
-                        out.append(result_set(names, rows))
+                        out.append(result_set(names, rows, decltypes))
                     out.append(done(0x0011, count, 0xC1 if names is not None else 0xC3))
         except SqlError as e:
             out.append(error_token(e))
@@ -601,7 +585,7 @@ class Session(socketserver.BaseRequestHandler):
             with self.db.lock:
                 self.db.conn.execute("insert or replace into sys_procedures (name, params, body) values (?, ?, ?)",
                                      (m.group(1).lower(), ",".join(names), m.group(3)))
-            return [(None, None, 0)]
+            return [(None, None, 0, None)]
         m = re.match(r"exec(?:ute)?\s+(\w+)(.*)$", text, re.I | re.S)
         if m:
             args, arg = [], []
@@ -627,8 +611,12 @@ class Session(socketserver.BaseRequestHandler):
             if cur.description is not None:
                 names = [d[0] for d in cur.description]
                 rows = cur.fetchall()
-                return [(names, rows, len(rows))]
-            return [(None, None, max(cur.rowcount, 0))]
+                decltypes = {}
+                for table in re.findall(r"\b(?:from|join)\s+\"?(\w+)", sql, re.I):
+                    for column in self.db.conn.execute('pragma table_info("%s")' % table):
+                        decltypes.setdefault(column[1].lower(), column[2])
+                return [(names, rows, len(rows), decltypes)]
+            return [(None, None, max(cur.rowcount, 0), None)]
 
     def call_procedure(self, name, values, named):
         with self.db.lock:

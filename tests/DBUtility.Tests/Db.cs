@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using Pub_Class;
 using Xunit;
 
@@ -27,22 +28,41 @@ namespace DBUtility.Tests
             ClsPub.CurUserName = "tester";
         }
 
-        public static void Run(string sql)
+        /// <summary>
+        /// Runs sql on the DBUtility database (or ClsCNK3's), values bound to @p0, @p1, ...
+        /// </summary>
+        public static void Run(string sql, params object[] values)
         {
             Login();
-            new SQLHelper.ClsCN().RunProc(sql);
+            new SQLHelper.ClsCN().RunProcReturn(sql, null, Params(values));
         }
 
-        public static DataTable Query(string sql)
+        public static void RunK3(string sql, params object[] values)
         {
             Login();
-            return new SQLHelper.ClsCN().RunProcReturn(sql, "t").Tables[0];
+            new SQLHelper.ClsCNK3().RunProcReturn(sql, null, Params(values));
         }
 
-        public static object Scalar(string sql)
+        public static DataTable Query(string sql, params object[] values)
         {
-            DataTable t = Query(sql);
+            Login();
+            return new SQLHelper.ClsCN().RunProcReturn(sql, "t", Params(values)).Tables[0];
+        }
+
+        public static object Scalar(string sql, params object[] values)
+        {
+            DataTable t = Query(sql, values);
             return t.Rows.Count == 0 ? null : t.Rows[0][0];
+        }
+
+        private static SqlParameter[] Params(object[] values)
+        {
+            SqlParameter[] oParams = new SqlParameter[values.Length];
+            for (int i = 0; i < values.Length; i++)
+            {
+                oParams[i] = new SqlParameter("@p" + i, values[i]);
+            }
+            return oParams;
         }
     }
 }
