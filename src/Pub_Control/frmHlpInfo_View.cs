@@ -37,6 +37,8 @@ namespace Pub_Control
             AcceptButton = cmdOK;
             CancelButton = cmdCancel;
             Load += new EventHandler(frmHlpInfo_View_Load);
+            // 先建立表格句柄：表格在建立句柄时按数据源重建列，句柄先有，调用者对列的设置才能保留
+            IntPtr hGrid = grdShow.Handle;
         }
 
         private void frmHlpInfo_View_Load(object sender, EventArgs e)
