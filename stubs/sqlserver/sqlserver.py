@@ -392,8 +392,6 @@ class Session(socketserver.BaseRequestHandler):
     def setup(self):
         self.state = Session.server_state
         self.db = None
-        self.db_name = ""
-        self.login_db = ""
         self.in_tran = False
         self.packet_size = 4096
         self.next_tran = 1
@@ -437,7 +435,7 @@ class Session(socketserver.BaseRequestHandler):
                     self.send_message(done(0x0020))
                 else:
                     if status & 0x18:
-                        self.reset()
+                        self.end_tran("rollback")  # a pooled connection's reset
                     if kind == 0x01:
                         r = Reader(data)
                         r.skip_all_headers()
@@ -480,7 +478,7 @@ class Session(socketserver.BaseRequestHandler):
             self.send_message(error_token(SqlError(4060, 'Cannot open database "%s" requested by the login. The login failed.' % database, 1, 11))
                               + error_token(SqlError(18456, "Login failed for user '%s'." % user, 1, 14)) + done(0x0002))
             return False
-        self.db, self.db_name, self.login_db = db, database, database
+        self.db = db
         ack = b"\x01" + b"\x74\x00\x00\x04" + b_varchar("Microsoft SQL Server") + bytes([15, 0, 7, 208])
         self.send_message(envchange(1, b_varchar(database), b_varchar("master"))
                           + envchange(7, bytes([5]) + COLLATION, b"\x00")
@@ -488,10 +486,6 @@ class Session(socketserver.BaseRequestHandler):
                           + envchange(4, b_varchar(str(self.packet_size)), b_varchar("4096"))
                           + done(0))
         return True
-
-    def reset(self):
-        self.end_tran("rollback")
-        self.db, self.db_name = self.state.database(self.login_db), self.login_db
 
     # -- transactions
     def begin_tran(self):
