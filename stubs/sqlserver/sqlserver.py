@@ -63,7 +63,9 @@ class SqlError(Exception):
 
 
 def sql_error(exc):
-    """SQL Server's number and message for an SQLite error."""
+    """SQL Server's number and message for an SQLite error (a SqlError stays as it is)."""
+    if isinstance(exc, SqlError):
+        return exc
     msg = str(exc)
     m = re.match(r"no such table: (?:\w+\.)?(\S+)", msg)
     if m:
@@ -519,7 +521,7 @@ class Session(socketserver.BaseRequestHandler):
                 return envchange(9 if request == 7 else 10, b"\x00", b"\x08" + struct.pack("<Q", self.next_tran - 1)) + done(0)
             return done(0)
         except (SqlError, sqlite3.Error) as e:
-            return error_token(e if isinstance(e, SqlError) else sql_error(e)) + done(0x0002)
+            return error_token(sql_error(e)) + done(0x0002)
 
     # -- RPC
     def rpc(self, data):
@@ -556,10 +558,6 @@ class Session(socketserver.BaseRequestHandler):
                     if names is not None:
                         out.append(result_set(names, rows, decltypes))
                     out.append(done(0x0011, count, 0xC1 if names is not None else 0xC3))
-        except SqlError as e:
-            out.append(error_token(e))
-            out.append(done(0x0002))
-            return b"".join(out)
         except Exception as e:
             out.append(error_token(sql_error(e)))
             out.append(done(0x0002))
