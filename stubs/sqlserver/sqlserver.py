@@ -536,25 +536,19 @@ class Session(socketserver.BaseRequestHandler):
                 name = r.ucs2(r.unpack("B"))
                 r.take(1)
                 params.append((name, r.param_value()))
-            if proc.lower() == "sp_executesql":
-                named = {k.lstrip("@"): v for k, v in params[2:]}
-                return self.run_batch(params[0][1], named)
-            return self.run_batch("", {}, call=(proc, params))
+            if proc.lower() != "sp_executesql":
+                raise SqlError(2812, "Could not find stored procedure '%s'." % proc)
+            return self.run_batch(params[0][1], {k.lstrip("@"): v for k, v in params[2:]})
         except SqlError as e:
             return error_token(e) + done(0x0002)
 
     # -- statements
-    def run_batch(self, sql, params, call=None):
+    def run_batch(self, sql, params):
         """Runs every statement of the batch; results as TDS tokens ending in a final DONE."""
         out = []
         try:
-            items = [("call",) + call] if call else [("sql", s) for s in split_statements(sql)]
-            for item in items:
-                if item[0] == "call":
-                    results = self.call_procedure(item[1], [v for _, v in item[2]], {k.lstrip("@").lower(): v for k, v in item[2] if k})
-                else:
-                    results = self.run_statement(item[1], params)
-                for names, rows, count, decltypes in results:
+            for stmt in split_statements(sql):
+                for names, rows, count, decltypes in self.run_statement(stmt, params):
                     if names is not None:
                         out.append(result_set(names, rows, decltypes))
                     out.append(done(0x0011, count, 0xC1 if names is not None else 0xC3))
@@ -595,7 +589,7 @@ class Session(socketserver.BaseRequestHandler):
             if arg or args:
                 args.append(arg)
             values = [a[0] if a else None for a in args]
-            return self.call_procedure(m.group(1), values, {})
+            return self.call_procedure(m.group(1), values)
         sql = translate(pieces, self.state.data_dir)
         used = {k: v for k, v in params.items() if re.search(r"@" + re.escape(k) + r"\b", sql, re.I)}
         with self.db.lock:
@@ -610,13 +604,13 @@ class Session(socketserver.BaseRequestHandler):
                 return [(names, rows, len(rows), decltypes)]
             return [(None, None, max(cur.rowcount, 0), None)]
 
-    def call_procedure(self, name, values, named):
+    def call_procedure(self, name, values):
         with self.db.lock:
             row = self.db.conn.execute("select params, body from sys_procedures where name = ?", (name.lower(),)).fetchone()
         if row is None:
             raise SqlError(2812, "Could not find stored procedure '%s'." % name)
         names = [p for p in row[0].split(",") if p]
-        params = {p: named.get(p.lower(), values[i] if i < len(values) else None) for i, p in enumerate(names)}
+        params = {p: values[i] if i < len(values) else None for i, p in enumerate(names)}
         body = re.sub(r"^\s*begin\b(.*)\bend\s*;?\s*$", r"\1", row[1], flags=re.I | re.S)
         results = []
         for stmt in split_statements(body):
