@@ -12,6 +12,7 @@ sessions on one database share one SQLite connection.
 """
 import argparse
 import datetime
+import decimal
 import os
 import re
 import socket
@@ -21,16 +22,25 @@ import struct
 import threading
 
 COLLATION = b"\x09\x04\xd0\x00\x34"
+COLLATION_NAME = "SQL_Latin1_General_CP1_CI_AS"
 NVARCHAR_MAX_BYTES = 8000
 
 # ---------------------------------------------------------------- value types
 
 
+INT_FORMATS = {"tinyint": "<B", "smallint": "<h", "int": "<i", "integer": "<i", "bigint": "<q"}
+
+
 def kind_of_decltype(decl):
-    """The TDS kind (bit, int, float, datetime, str) of a declared column type, or None."""
+    """The TDS kind (bit, an INT_FORMATS name, ("decimal", precision, scale), float, datetime, str)
+    of a declared column type, or None."""
     word = re.split(r"[\s(]", decl.strip().lower() + " ")[0]
-    for kind, names in (("bit", ("bit",)), ("int", ("bigint", "int", "integer", "smallint", "tinyint")),
-                        ("float", ("float", "real", "decimal", "numeric", "money")),
+    if word in INT_FORMATS:
+        return word
+    if word in ("decimal", "numeric"):
+        m = re.search(r"\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\)", decl)
+        return ("decimal", int(m.group(1)), int(m.group(2) or 0)) if m else ("decimal", 18, 0)
+    for kind, names in (("bit", ("bit",)), ("float", ("float", "real", "money")),
                         ("datetime", ("datetime", "smalldatetime", "date")),
                         ("str", ("nvarchar", "varchar", "nchar", "char", "ntext", "text"))):
         if word in names:
@@ -52,8 +62,26 @@ def as_datetime(v):
     raise ValueError(s)
 
 
-CONVERT = {"bit": lambda v: str(v).strip().lower() in ("1", "true"), "int": int, "float": float,
+CONVERT = {"bit": lambda v: str(v).strip().lower() in ("1", "true"), "float": float,
            "datetime": as_datetime, "str": str}
+
+
+def convert(kind, v):
+    if kind in INT_FORMATS:
+        return int(v)
+    if isinstance(kind, tuple):
+        return int(decimal.Decimal(str(v)).scaleb(kind[2]).to_integral_value(decimal.ROUND_HALF_UP))
+    return CONVERT[kind](v)
+
+
+def decimal_bytes(precision):
+    return 4 if precision <= 9 else 8 if precision <= 19 else 12 if precision <= 28 else 16
+
+
+def ci_as(a, b):
+    """COLLATION_NAME as SQLite compares with it: case-insensitive, trailing blanks ignored."""
+    a, b = a.rstrip(" ").lower(), b.rstrip(" ").lower()
+    return (a > b) - (a < b)
 
 
 class SqlError(Exception):
@@ -149,6 +177,7 @@ def split_statements(sql):
     return [s for s in stmts if join(s).strip()]
 
 
+TEXT_COLUMN = re.compile(r'(\w"?\s+n?(?:var)?(?:char|text)\b(?:\s*\(\s*\d+\s*\))?)', re.I)
 IDENTITY = re.compile(r"\b(\w+)\s+(?:big|small)?int\s+identity\s*\(\s*\d+\s*,\s*\d+\s*\)(?:\s+(?:not\s+null|null|primary\s+key))*", re.I)
 
 
@@ -156,11 +185,14 @@ def translate(pieces, data_dir):
     """The T-SQL of one statement (pieces from tokens) as SQLite SQL."""
     limit = None
     out = []
+    create_table = re.match(r"\s*create\s+table\b", join(pieces), re.I)
     for lit, t in pieces:
         if not lit:
             t = re.sub(r"\bgetdate\s*\(\s*\)", "(datetime('now','localtime'))", t, flags=re.I)
             t = re.sub(r"\bisnull\s*\(", "ifnull(", t, flags=re.I)
             t = re.sub(r"\(\s*max\s*\)", "", t, flags=re.I)
+            if create_table:
+                t = TEXT_COLUMN.sub(r"\1 collate " + COLLATION_NAME, t)
             t = IDENTITY.sub(r"\1 integer primary key autoincrement", t)
             t = re.sub(r"\bmaster\.dbo\.sysfiles\b", lambda m: "(select %s as filename)" % quote(data_dir + "\\master.mdf"), t, flags=re.I)
             if limit is None:
@@ -194,6 +226,7 @@ def literal_value(text):
 class Database:
     def __init__(self, path):
         self.conn = sqlite3.connect(path, isolation_level=None, check_same_thread=False)
+        self.conn.create_collation(COLLATION_NAME, ci_as)
         self.conn.execute("create table if not exists sys_procedures (name text primary key, params text, body text)")
         self.lock = threading.RLock()
         self.tran_lock = threading.Lock()
@@ -257,27 +290,30 @@ def column_kind(values):
     kinds = set()
     for v in values:
         if isinstance(v, int):
-            kinds.add("int")
+            kinds.add("bigint")
         elif isinstance(v, float):
             kinds.add("float")
         elif v is not None:
             kinds.add("str")
     if len(kinds) == 1:
         return kinds.pop()
-    return "float" if kinds == {"int", "float"} else "str"
+    return "float" if kinds == {"bigint", "float"} else "str"
 
 
 def encode_value(kind, v):
     try:
-        v = None if v is None else CONVERT[kind](v)
-    except ValueError:
+        v = None if v is None else convert(kind, v)
+    except (ValueError, ArithmeticError):
         v = None
     if v is None:
         return b"\xff\xff" if kind == "str" else b"\x00"
     if kind == "bit":
         return b"\x01" + bytes([1 if v else 0])
-    if kind == "int":
-        return b"\x08" + struct.pack("<q", v)
+    if kind in INT_FORMATS:
+        return bytes([struct.calcsize(INT_FORMATS[kind])]) + struct.pack(INT_FORMATS[kind], v)
+    if isinstance(kind, tuple):
+        n = decimal_bytes(kind[1])
+        return bytes([1 + n, 1 if v >= 0 else 0]) + abs(v).to_bytes(n, "little")
     if kind == "float":
         return b"\x08" + struct.pack("<d", float(v))
     if kind == "datetime":
@@ -288,7 +324,7 @@ def encode_value(kind, v):
     return struct.pack("<H", len(d)) + d
 
 
-TYPE_INFO = {"bit": b"\x68\x01", "int": b"\x26\x08", "float": b"\x6d\x08", "datetime": b"\x6f\x08",
+TYPE_INFO = {"bit": b"\x68\x01", "float": b"\x6d\x08", "datetime": b"\x6f\x08",
              "str": b"\xe7" + struct.pack("<H", NVARCHAR_MAX_BYTES) + COLLATION}
 
 
@@ -297,7 +333,9 @@ def result_set(names, rows, decltypes):
     kinds = [kind_of_decltype(decltypes.get(name.lower(), "")) or column_kind([r[i] for r in rows]) for i, name in enumerate(names)]
     out = [b"\x81", struct.pack("<H", len(names))]
     for name, kind in zip(names, kinds):
-        out.append(struct.pack("<IH", 0, 0x0001) + TYPE_INFO[kind] + b_varchar(name))
+        info = (b"\x26" + bytes([struct.calcsize(INT_FORMATS[kind])]) if kind in INT_FORMATS
+                else b"\x6a" + bytes([1 + decimal_bytes(kind[1]), kind[1], kind[2]]) if isinstance(kind, tuple) else TYPE_INFO[kind])
+        out.append(struct.pack("<IH", 0, 0x0001) + info + b_varchar(name))
     for r in rows:
         out.append(b"\xd1")
         out.extend(encode_value(k, v) for k, v in zip(kinds, r))
