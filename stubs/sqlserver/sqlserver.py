@@ -328,14 +328,20 @@ TYPE_INFO = {"bit": b"\x68\x01", "float": b"\x6d\x08", "datetime": b"\x6f\x08",
              "str": b"\xe7" + struct.pack("<H", NVARCHAR_MAX_BYTES) + COLLATION}
 
 
+def type_info(kind):
+    if kind in INT_FORMATS:
+        return b"\x26" + bytes([struct.calcsize(INT_FORMATS[kind])])
+    if isinstance(kind, tuple):
+        return b"\x6a" + bytes([1 + decimal_bytes(kind[1]), kind[1], kind[2]])
+    return TYPE_INFO[kind]
+
+
 def result_set(names, rows, decltypes):
     """COLMETADATA and ROW tokens; a column takes the declared type of its table's column of that name."""
     kinds = [kind_of_decltype(decltypes.get(name.lower(), "")) or column_kind([r[i] for r in rows]) for i, name in enumerate(names)]
     out = [b"\x81", struct.pack("<H", len(names))]
     for name, kind in zip(names, kinds):
-        info = (b"\x26" + bytes([struct.calcsize(INT_FORMATS[kind])]) if kind in INT_FORMATS
-                else b"\x6a" + bytes([1 + decimal_bytes(kind[1]), kind[1], kind[2]]) if isinstance(kind, tuple) else TYPE_INFO[kind])
-        out.append(struct.pack("<IH", 0, 0x0001) + info + b_varchar(name))
+        out.append(struct.pack("<IH", 0, 0x0001) + type_info(kind) + b_varchar(name))
     for r in rows:
         out.append(b"\xd1")
         out.extend(encode_value(k, v) for k, v in zip(kinds, r))
