@@ -342,6 +342,7 @@ namespace DBUtility
           return false;
         }
 
+        oCn.BeginTran();
         sql = " Update " + MvarItemKeySub + " set HCloseMan='',HEntryCloseDate='',HCloseType=0 Where HInterID=" + lngBillKey.ToString() + " and HEntryID = " + HEntryID.ToString();
         oCn.RunProc(sql);
 
@@ -350,6 +351,7 @@ namespace DBUtility
         oCn.RunProc("Insert into  System_Log(GeginDate,userid,WorkstationName,WorkList,SystemName,NetUserName,State) values (getdate(),'" + SqlStr(sUser) + "','" + ComputerName + "','" + SqlStr(HMemo) + "','" + HSystemName + "','" + IPAddress + "','行反关闭')");
 
         sReturn = "行反关闭成功！";
+        oCn.Commit();
         return true;
 
       }
@@ -371,6 +373,8 @@ namespace DBUtility
       {
         try
         {
+          oCn.BeginTran();
+
           DataSet odata = oCn.RunProcReturn("select * from " + MvarItemKey + " where HInterID=" + lngBillKey.ToString(), MvarItemKey);
 
           if (odata.Tables[0].Rows[0]["HDeleteMan"].ToString() != "")
@@ -415,11 +419,13 @@ namespace DBUtility
           }
 
           sReturn = "";
+          oCn.Commit();
           return true;
 
         }
         catch (Exception er)
         {
+          oCn.RollBack();
           sReturn = er.Message;
           throw er;
         }
@@ -608,6 +614,7 @@ namespace DBUtility
       catch (Exception Error)
       {
         sReturn = sReturn + Error.Message;
+        oCn.RollBack();
         return false;
       }
     }
@@ -765,6 +772,7 @@ namespace DBUtility
       {
         string sUser = ClsPub.CurUserName;
         string sdate = ClsPub.GetServerDate();
+        oCn.BeginTran();
         oCn.RunProc(" Update " + MvarItemKey + " set HChecker='" + SqlStr(sUser) + "',HCheckDate='" + sdate + "',HBillStatus=2 Where HInterID=" + lngBillKey.ToString());
 
         sql = "select * from  " + MvarItemKey + " where HInterID=" + lngBillKey.ToString();
@@ -792,12 +800,14 @@ namespace DBUtility
 
         }
         sReturn = "";
+        oCn.Commit();
         return true;
 
       }
       catch (Exception er)
       {
         sReturn = er.Message;
+        oCn.RollBack();
         throw er;
       }
 
@@ -1588,7 +1598,7 @@ namespace DBUtility
       catch (Exception er)
       {
         sReturn = er.Message + "sql:" + sql;
-        return false;
+        return true;
       }
     }
     public virtual bool ModifyBill(Int64 lngBillKey, ref string sReturn)

@@ -218,7 +218,7 @@ namespace DBUtility
         /// <summary>
         /// For a new bill, any row with sBillNo counts as a duplicate. Otherwise the bill's own row
         /// (lngBillKey) is excluded, so re-saving an unchanged number passes. A query error returns
-        /// false, the same as "not duplicate", with the message in sReturn.
+        /// true, the same as "duplicate", with the message in sReturn.
         /// </summary>
         public bool IsExistBillNo(ref string sReturn, string sBillNo, ClsPub.Enum_BillStatus oBillStatus, long lngBillKey)
         {
@@ -251,7 +251,7 @@ namespace DBUtility
             catch (Exception eErr)
             {
                 sReturn = eErr.Message;
-                return false;
+                return true;
             }
         }
         #endregion

@@ -106,8 +106,8 @@ namespace DBUtility
         }
         /// <summary>
         /// True when an item other than sItemID already uses sNumber, so pass the edited item's own
-        /// ID. With an ID that matches no row, every existing item counts. Errors return false, the
-        /// same as no duplicate.
+        /// ID. With an ID that matches no row, every existing item counts. Errors return true, the
+        /// same as a duplicate.
         /// </summary>
         public bool HavSameNumber(long sItemID,string sNumber)
         {
@@ -121,7 +121,7 @@ namespace DBUtility
             catch (Exception)
             {
 
-                return false;
+                return true;
             }
         }
         #endregion

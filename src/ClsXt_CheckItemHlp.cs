@@ -119,6 +119,7 @@ namespace DBUtility
 
                 if (oTempSet == null || (oTempSet.Tables[0].Rows.Count == 0))
                 {
+                    ofrmHlpInf_View.Dispose();
                     return false;
                 }
                 ofrmHlpInf_View.grdShow.DataSource = oTempSet.Tables[0].DefaultView;
@@ -142,6 +143,7 @@ namespace DBUtility
                 }
                 else
                 {
+                    ofrmHlpInf_View.Dispose();
                     return false;
                 }
 

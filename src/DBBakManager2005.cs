@@ -18,7 +18,7 @@ namespace DBUtility
 
         public DBBakManager2005(string serverName, string dbName, string userName, string password)
         {
-            if (serverName.IndexOf("sqlexpress") < 0)
+            if (serverName.ToLower().IndexOf("sqlexpress") < 0)
             {
                 this._serverName = serverName + "\\sqlexpress";
             }
@@ -212,19 +212,22 @@ namespace DBUtility
         /// <returns></returns>
         public bool CreateDbUser()
         {
+            ServerConnection connect = new ServerConnection(_serverName, _userName, _password);
             try
             {
-                ServerConnection connect = new ServerConnection(_serverName, _userName, _password);
                 connect.Connect();
                 Server server = new Server(connect);
-                Database db = new Database(server, _dbName);
+                Database db = server.Databases[_dbName];
                 db.SetOwner(_userName,true);
-                connect.Disconnect();
                 return true;
             }
             catch (Exception ex)
             {
                 return false;
+            }
+            finally
+            {
+                connect.Disconnect();
             }
         }
 
@@ -248,6 +251,7 @@ namespace DBUtility
                 sqlFilePath.Connection.Open();
 
                 string dbFileName = Convert.ToString(sqlFilePath.ExecuteScalar());
+                sqlFilePath.Connection.Close();
                 //复制到的目标目段
                 dbFileName = dbFileName.Substring(0, dbFileName.LastIndexOf('\\'));
 
@@ -279,7 +283,8 @@ namespace DBUtility
                 //单用户User Instance=true，多用户（一般用于服务器程序）User Instance=false
 
                 connSB.AttachDBFilename = dbFileName + "\\" + _dbNameSrc + ".mdf";
-                connSB.IntegratedSecurity = true;
+                connSB.UserID = _userName;
+                connSB.Password = _password;
                 connSB.UserInstance = false;
                 connSB.InitialCatalog = _dbName;
 
@@ -294,6 +299,7 @@ namespace DBUtility
                 }
                 catch (Exception ex)
                 {
+                    return false;
                 }
 
                 return true;
@@ -322,20 +328,23 @@ namespace DBUtility
         /// <returns></returns>
         public bool CreateDbNew(string saPwd)
         {
+            ServerConnection connect = new ServerConnection(_serverName, _userName, _password);
             try
             {
-                ServerConnection connect = new ServerConnection(_serverName, _userName, _password);
                 connect.Connect();
                 Server server = new Server(connect);
                 Database db = new Database(server, _dbName);
                 db.Create();
 
-                RestoreDBNew(saPwd);                
-                return true;
+                return RestoreDBNew(saPwd);
             }
             catch (Exception ex)
             {
                 return false;
+            }
+            finally
+            {
+                connect.Disconnect();
             }
         }
 

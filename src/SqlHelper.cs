@@ -126,6 +126,7 @@ namespace DBUtility
             }
             catch (Exception ex)
             {
+                conn.Close();
                 return null;
             }
         }
@@ -153,7 +154,7 @@ namespace DBUtility
             cmd.Connection = conn;
             cmd.CommandType = cmdType;
             cmd.CommandText = cmdText;
-            cmd.CommandTimeout = 600000;
+            cmd.CommandTimeout = 600;
             if (trans != null)
                 cmd.Transaction = trans;
 
@@ -214,14 +215,14 @@ namespace DBUtility
                 }
                 catch (Exception ex)
                 {
-                    flag = true;                 
+                    flag = false;                 
                 }
                 conn.Close();
                 return flag;
             }
             catch (Exception ex)
             {
-                flag = true;                
+                flag = false;                
             }
             return flag;
         }

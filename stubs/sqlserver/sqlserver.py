@@ -519,6 +519,12 @@ class Session(socketserver.BaseRequestHandler):
         if option_flags2 & 0x80 or user.lower() != self.state.user.lower() or pwd != self.state.password:
             self.send_message(error_token(SqlError(18456, "Login failed for user '%s'." % user, 1, 14)) + done(0x0002))
             return False
+        attach = re.split(r"[\\/]", field(82).decode("utf-16-le"))[-1]
+        held = self.state.file_of(database)
+        if attach and held and os.path.basename(held).lower() != attach.lower():
+            self.send_message(error_token(SqlError(1801, "Database '%s' already exists. Choose a different database name." % database, 1, 16))
+                              + done(0x0002))
+            return False
         db = self.state.database(database)
         if db is None:
             self.send_message(error_token(SqlError(4060, 'Cannot open database "%s" requested by the login. The login failed.' % database, 1, 11))

@@ -117,6 +117,13 @@ namespace DBUtility.Tests
                 Db.Run("create procedure h_p_KF_ICinventoryStockCtrl @HInterID nvarchar(20), @HBillType nvarchar(20) as select '1' as HBack, N'库存不足' as HBackRemark");
                 Assert.False(oBill.CheckBill(1, ref sReturn));
                 Assert.Equal("库存更新失败！库存不足", sReturn);
+                Assert.Equal("", Bill(1)["HChecker"]);
+                Assert.Equal(1, Convert.ToInt32(Bill(1)["HBillStatus"]));
+
+                Db.Run("update T_Bill set HChecker='c', HBillStatus=2 where HInterID=1");
+                Assert.False(oBill.AbandonCheck(1, ref sReturn));
+                Assert.Equal("c", Bill(1)["HChecker"]);
+                Assert.Equal(2, Convert.ToInt32(Bill(1)["HBillStatus"]));
             }
             finally
             {

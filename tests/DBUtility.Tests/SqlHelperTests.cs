@@ -33,6 +33,7 @@ namespace DBUtility.Tests
 
             Assert.True(SqlHelper.DBIsHaveUserIn(Db.Server, "DBUtility", Db.User, Db.Password, "select count(*) from T_User where HUserID='u1'"));
             Assert.False(SqlHelper.DBIsHaveUserIn(Db.Server, "DBUtility", Db.User, Db.Password, "select count(*) from T_User where HUserID='u2'"));
+            Assert.False(SqlHelper.DBIsHaveUserIn(Db.Server, "DBUtility", Db.User, Db.Password, "select count(*) from T_Missing"));
         }
 
         [Fact]
@@ -43,6 +44,9 @@ namespace DBUtility.Tests
             Assert.True(new DBBakManager2005(Db.Server, "Created1", Db.User, Db.Password).CreateDb());
 
             Assert.True(SqlHelper.IsConnectDB(Db.Server, "Created1", Db.User, Db.Password));
+
+            // the name is taken: the copy under a dated name cannot be attached as Created1
+            Assert.False(new DBBakManager2005(Db.Server, "Created1", Db.User, Db.Password).CreateDb());
         }
     }
 }
