@@ -520,8 +520,8 @@ class Session(socketserver.BaseRequestHandler):
             self.send_message(error_token(SqlError(18456, "Login failed for user '%s'." % user, 1, 14)) + done(0x0002))
             return False
         attach = re.split(r"[\\/]", field(82).decode("utf-16-le"))[-1]
-        held = self.state.file_of(database)
-        if attach and held and os.path.basename(held).lower() != attach.lower():
+        held = attach and self.state.file_of(database)
+        if held and os.path.basename(held).lower() != attach.lower():
             self.send_message(error_token(SqlError(1801, "Database '%s' already exists. Choose a different database name." % database, 1, 16))
                               + done(0x0002))
             return False
